@@ -39,6 +39,7 @@ namespace KPnPcinfWCF
             using (NetworkStream stream = client.GetStream())
             {
                 MessageEncoder encoder = new BinaryMessageEncodingBindingElement().CreateMessageEncoderFactory().CreateSessionEncoder();
+                BufferManager buffers = BufferManager.CreateBufferManager(0, 0);
                 var service = new Service();
                 try
                 {
@@ -51,8 +52,8 @@ namespace KPnPcinfWCF
                             case 0x02: Read(stream, ReadSize(stream)); break;   // via
                             case 0x0C: stream.WriteByte(0x0B); break;           // preamble end, ack
                             case 0x06:                                          // sized envelope
-                                Message request = encoder.ReadMessage(new ArraySegment<byte>(Read(stream, ReadSize(stream))), BufferManager.CreateBufferManager(0, 0), encoder.ContentType);
-                                ArraySegment<byte> reply = encoder.WriteMessage(Dispatch(service, request), int.MaxValue, BufferManager.CreateBufferManager(0, 0));
+                                Message request = encoder.ReadMessage(new ArraySegment<byte>(Read(stream, ReadSize(stream))), buffers, encoder.ContentType);
+                                ArraySegment<byte> reply = encoder.WriteMessage(Dispatch(service, request), int.MaxValue, buffers);
                                 stream.WriteByte(0x06);
                                 WriteSize(stream, reply.Count);
                                 stream.Write(reply);

@@ -14,9 +14,9 @@ namespace KPnPcinfWCF
 
         List<object> Records(string ProviderName)
         {
-            if (!records.ContainsKey(ProviderName))
-                records[ProviderName] = new List<object>();
-            return records[ProviderName];
+            if (!records.TryGetValue(ProviderName, out List<object> found))
+                records[ProviderName] = found = new List<object>();
+            return found;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -28,7 +28,7 @@ namespace KPnPcinfWCF
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
-            object[] found = Count < 0 ? Records(ProviderName).ToArray() : Records(ProviderName).Take(Count).ToArray();
+            object[] found = Records(ProviderName).Take(Count < 0 ? int.MaxValue : Count).ToArray();
             RecsOut = found.Length;
             return found;
         }

@@ -50,7 +50,7 @@ namespace KPnPcinfBD
         /// </summary>
         private void InicializaServer()
         {
-            // Replaces com with a new channel without closing the old one.
+            // Set_Appserver aborts the old channel and replaces com with a new one.
             this.Set_Appserver(g_valueA, g_valueB);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -62,12 +62,14 @@ namespace KPnPcinfBD
 
         /// <summary>
         /// Must be called before any other method. It stores both values so a later reconnect uses
-        /// the same endpoint.
+        /// the same endpoint, and aborts the channel that it replaces.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<KPnPcinfBD.ServiceReference.IKPnPcinfWCF>(valueA, valueB).Channel;
         }
 

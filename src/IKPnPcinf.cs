@@ -10,7 +10,7 @@ namespace KPnPcinfBD
     [ComVisible(true), GuidAttribute("02C8D884-B550-43BA-B213-8F068114A8CA")]
     public interface IKPnPcinf
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         /// <summary>
         /// p_data_in must be an object array. The method returns 0 without an error text on
         /// communication failures.

@@ -33,10 +33,10 @@ namespace KPnPcinfBD
         object g_data_in, g_data_out;
         string g_Txterror;
         /// <summary>
-        /// The two values from the last Set_Appserver call, reused when reconnecting.
+        /// The host and port from the last Set_Appserver call, reused when reconnecting.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         public KPnPcinf()
         {
@@ -51,7 +51,7 @@ namespace KPnPcinfBD
         private void InicializaServer()
         {
             // Set_Appserver aborts the old channel and replaces com with a new one.
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_host, g_port);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -61,16 +61,16 @@ namespace KPnPcinfBD
         #region IAppServer Members
 
         /// <summary>
-        /// Must be called before any other method. It stores both values so a later reconnect uses
+        /// Must be called before any other method. It stores the host and port so a later reconnect uses
         /// the same endpoint, and aborts the channel that it replaces.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<KPnPcinfBD.ServiceReference.IKPnPcinfWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<KPnPcinfBD.ServiceReference.IKPnPcinfWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

@@ -12,8 +12,8 @@ namespace KPnPcinfBD
     {
         void Set_Appserver(string host, string port);
         /// <summary>
-        /// p_data_in must be an object array. The method returns 0 without an error text on
-        /// communication failures.
+        /// p_data_in must be an object array. The method returns 0, with the error text in
+        /// p_txtError, on communication failures.
         /// </summary>
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);

@@ -109,8 +109,7 @@ namespace KPnPcinfBD
         {
             try
             {
-                object data;
-                data = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object data = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull, which reaches a COM client as Null rather
                 // than Nothing.
                 if (data == null)
@@ -127,8 +126,7 @@ namespace KPnPcinfBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object data;
-                data = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object data = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (data == null)
                     return DBNull.Value;
                 else
@@ -137,8 +135,7 @@ namespace KPnPcinfBD
             catch (TimeoutException)
             {
                 InicializaServer();
-                object data;
-                data = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object data = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (data == null)
                     return DBNull.Value;
                 else
@@ -175,8 +172,7 @@ namespace KPnPcinfBD
             }
             try
             {
-                object data;
-                data = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref auxParams, ref OwnerData);
+                object data = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref auxParams, ref OwnerData);
                 Params = "";
                 return data;
             }
@@ -187,16 +183,14 @@ namespace KPnPcinfBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object data;
-                data = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref auxParams, ref OwnerData);
+                object data = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref auxParams, ref OwnerData);
                 Params = "";
                 return data;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object data;
-                data = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref auxParams, ref OwnerData);
+                object data = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref auxParams, ref OwnerData);
                 Params = "";
                 return data;
             }
@@ -232,9 +226,7 @@ namespace KPnPcinfBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object data;
-                data = this.com.AS_DataRequest(ProviderName, auxData);
-                return data;
+                return this.com.AS_DataRequest(ProviderName, auxData);
             }
             catch (TimeoutException err3)
             {
@@ -259,9 +251,7 @@ namespace KPnPcinfBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object data;
-                data = this.com.AS_GetProviderNames();
-                return data;
+                return this.com.AS_GetProviderNames();
             }
             catch (TimeoutException err3)
             {
@@ -311,9 +301,7 @@ namespace KPnPcinfBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object data;
-                data = this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return data;
+                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException err3)
             {
@@ -513,8 +501,7 @@ namespace KPnPcinfBD
             try
             {
                 object[] auxDatain = (object[])pDataIN;
-                int lEnt = com.GenerarRMT(auxDatain);
-                return lEnt;
+                return com.GenerarRMT(auxDatain);
             }
             catch (FaultException exception)
             {

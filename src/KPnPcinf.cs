@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Microsoft.Win32;
 using ValreviaDiscovery;
 using KPnPcinfBD.ServiceReference;
 using System.ServiceModel;
@@ -14,7 +13,7 @@ namespace KPnPcinfBD
     /// clients that are already compiled against it.
     /// </summary>
     [ComVisible(true), ClassInterface(ClassInterfaceType.AutoDual), GuidAttribute("6A789856-E530-4BEF-8B70-300719A41E7A"), ProgId("KPnPcinfBD.KPnPcinf")]
-    public class KPnPcinf : IKPnPcinf, Midas.IAppServer, IDisposable
+    public class KPnPcinf : IKPnPcinf, IAppServer, IDisposable
     {
         /// <summary>
         /// Appended to the exception type name for timeouts and for calls that do not retry, so the
@@ -25,7 +24,7 @@ namespace KPnPcinfBD
         /// Null until Set_Appserver runs; every call before that ends in the general catch as a
         /// COMException wrapping a NullReferenceException.
         /// </summary>
-        private KPnPcinfBD.ServiceReference.IKPnPcinfWCF com;
+        private IKPnPcinfWCF com;
         /// <summary>
         /// Kept so InicializaServer can repeat the last login with the same arguments after the
         /// session is lost.
@@ -70,7 +69,7 @@ namespace KPnPcinfBD
             g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<KPnPcinfBD.ServiceReference.IKPnPcinfWCF>(host, port).Channel;
+            com = new ServiceWrapper<IKPnPcinfWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

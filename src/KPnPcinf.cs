@@ -60,8 +60,8 @@ namespace KPnPcinfBD
         #region IAppServer Members
 
         /// <summary>
-        /// Must be called before any other method. It stores the host and port so a later reconnect uses
-        /// the same endpoint, and aborts the channel that it replaces.
+        /// Must be called before any other method. It stores the host and port so a later
+        /// reconnect uses the same endpoint, and aborts the channel that it replaces.
         /// </summary>
         public void Set_Appserver(string host, string port)
         {
